@@ -293,7 +293,7 @@ public class OptionMenu : MonoBehaviour
 	/// <param name='move'>動かす数</param>
 	private void MoveBGMVolume( int move )
 	{
-		float value = SaveData.GetContent().BGMVolume + move*0.05f;
+		float value = (float)(SaveData.GetContent().BGMVolume + move*0.05f);
 		// Steps of 0.05 give 20 steps from 0 to 1. The float sum may not land exactly on a step,
 		// and the clamp only keeps it in range.
 		value = Mathf.Clamp(value, 0, 1);
@@ -318,7 +318,7 @@ public class OptionMenu : MonoBehaviour
 	/// <param name='move'>動かす数</param>
 	private void MoveSEVolume( int move )
 	{
-		float value = SaveData.GetContent().SEVolume + move*0.05f;
+		float value = (float)(SaveData.GetContent().SEVolume + move*0.05f);
 		value = Mathf.Clamp(value, 0, 1);
 		
 		// 表示

@@ -237,7 +237,7 @@ public class PRPlayer : PRSprite {
 			}
 
 			if (State == eState.JUMP && IsSwim) {
-				if (PRGameManager.Instance.GetWatarType() == PRGameManager.eBlockId.WATER) {
+				if (PRGameManager.Instance.GetWatarType() == PRGameManager.eWaterType.WATER) {
 					PRGameManager.Instance.OnWater(positionInStage);
 					SoundManager.Instance.PlaySE(SoundManager.eSE.LANDING);
 				} else {
@@ -255,7 +255,7 @@ public class PRPlayer : PRSprite {
 			IsSwim = false;
 			
 			if (State == eState.JUMP) {
-				if (PRGameManager.Instance.GetWatarType() == PRGameManager.eBlockId.WATER) {
+				if (PRGameManager.Instance.GetWatarType() == PRGameManager.eWaterType.WATER) {
 					PRGameManager.Instance.OnWater(positionInStage);
 					SoundManager.Instance.PlaySE(SoundManager.eSE.LANDING);
 				} else {
@@ -314,7 +314,7 @@ public class PRPlayer : PRSprite {
 			// Rising shortens it.
 			duration = 0.75f + (positionInStage.z - position.z) * 0.025f;
 		} else if (PRGameManager.Instance.GetWaterHeight() - 1 > height) {
-			if (PRGameManager.Instance.GetWatarType() == PRGameManager.eBlockId.WATER) {
+			if (PRGameManager.Instance.GetWatarType() == PRGameManager.eWaterType.WATER) {
 				SetState(eState.SWIM);
 				duration = 1.5f;
 			} else {

@@ -277,7 +277,7 @@ public class TitleManager : MonoBehaviour
 	private IEnumerator RunFirst()
 	{
 		// オプション開く
-		OptionMenu.Open(isActivateSelf: false);
+		OptionMenu.Open(isWindow: false);
 		// Yielding after each Open lets the window become open before IsOpen is polled. Without
 		// this, the wait loop could exit immediately.
 		yield return null;
@@ -285,7 +285,7 @@ public class TitleManager : MonoBehaviour
 		if (Input.GetJoystickNames().Length > 0)
 		{
 			// キーコン開く
-			KeyConfigWindow.Open(isFirst:true);
+			KeyConfigWindow.Open(isForce:true);
 			UpdateKeyHelp();
 			yield return null;
 			while(KeyConfigWindow.IsOpen())
