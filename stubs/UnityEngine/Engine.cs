@@ -61,6 +61,9 @@ namespace UnityEngine
 			Screen.fullScreen = false;
 		}
 
+		/// <summary>The objects of the scene (and those kept from earlier scenes), in creation order.</summary>
+		public static GameObject[] SceneObjects() { return Objects.ToArray(); }
+
 		/// <summary>Registers the builder that makes a scene's objects.</summary>
 		public static void RegisterScene(string name, Action builder) { scenes[name] = builder; }
 
