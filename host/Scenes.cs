@@ -13,7 +13,7 @@ public static partial class Scenes
 	}
 
 	/// <summary>The managers every scene carries; duplicates remove themselves.</summary>
-	static void Managers()
+	public static void Managers()
 	{
 		Build.Object("MainManager").AddComponent<MainManager>();
 
@@ -38,12 +38,12 @@ public static partial class Scenes
 		Build.Object("Main Camera").AddComponent<Camera>().orthographic = true;
 	}
 
-	static RectTransform Canvas()
+	public static RectTransform Canvas()
 	{
 		return Build.Rect("Canvas", null, 0, 0, 1920, 1080);
 	}
 
-	static DialogWindow Dialog(Transform parent)
+	public static DialogWindow Dialog(Transform parent)
 	{
 		RectTransform window = Build.Window("DialogWindow", parent);
 		DialogWindow dialog = window.gameObject.AddComponent<DialogWindow>();

@@ -312,6 +312,11 @@ public class InputEx
 	
 	public static void Init()
 	{
+		// Starts from no bindings, so a refused key config leaves none of its own behind.
+		joyList.Clear();
+		keyList.Clear();
+		axisList.Clear();
+
 		// 축
 		SetAxis(Button.U, "Vertical", true);
 		SetAxis(Button.D, "Vertical", false);

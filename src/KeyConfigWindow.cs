@@ -158,8 +158,9 @@ public class KeyConfigWindow : MonoBehaviour
 		})
 		,new UnityAction(() =>
 		{
-			// On refusal the old layout comes back; in forced mode recording starts again instead
-			// of closing.
+			// On refusal the default layout and the old one over it come back; in forced mode
+			// recording starts again instead of closing.
+			InputEx.Init();
 			InputEx.Set(keyConfigBack);
 			if (isForce){
 				StartCoroutine(KeyConfig(true));
