@@ -9,11 +9,14 @@ public static partial class Scenes
 {
 	public static void Register()
 	{
+		Prefabs();
 		Engine.RegisterScene("title", Title);
+		Engine.RegisterScene("stage_select", StageSelect);
+		Engine.RegisterScene("main", MainScene);
 	}
 
 	/// <summary>The managers every scene carries; duplicates remove themselves.</summary>
-	public static void Managers()
+	public static void Managers(bool camera = true)
 	{
 		Build.Object("MainManager").AddComponent<MainManager>();
 
@@ -35,7 +38,7 @@ public static partial class Scenes
 
 		Build.Set(Build.Object("WWWManager").AddComponent<WWWManager>(), "ServerURL", Host.ServerUrl);
 
-		Build.Object("Main Camera").AddComponent<Camera>().orthographic = true;
+		if (camera) Build.Object("Main Camera").AddComponent<Camera>().orthographic = true;
 	}
 
 	public static RectTransform Canvas()
@@ -47,8 +50,8 @@ public static partial class Scenes
 	{
 		RectTransform window = Build.Window("DialogWindow", parent);
 		DialogWindow dialog = window.gameObject.AddComponent<DialogWindow>();
-		RectTransform layout = Build.Rect("Layout", window, 0, -100, 600, 100);
 		PictoText text = Build.Picto("Text", window, 0, 60);
+		RectTransform layout = Build.Rect("Layout", window, 0, -100, 600, 100);
 		Build.Set(dialog, "Cursor", Build.Picture("Cursor", window).rectTransform);
 		Build.Set(dialog, "Contents", new List<RectTransform>
 		{

@@ -80,6 +80,8 @@ namespace UnityEngine
 			list.Insert(Mathf.Clamp(index, 0, list.Count), this);
 		}
 
+		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
+
 		public int GetSiblingIndex() { return parentValue == null ? 0 : parentValue.children.IndexOf(this); }
 
 		public Vector3 TransformPoint(Vector3 p)
