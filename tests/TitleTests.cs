@@ -6,12 +6,6 @@ using Xunit;
 
 public class TitleTests
 {
-	/// <summary>A started game past the first-launch setup (name kept, flag saved).</summary>
-	static Session SetUp()
-	{
-		return new Session().Do("wait 20", "C", "wait 20");
-	}
-
 	[Fact]
 	public void FirstLaunchRunsNameEntryAndASecondStartSkipsIt()
 	{
@@ -43,7 +37,7 @@ public class TitleTests
 	[Fact]
 	public void MenuCursorWrapsAndExitQuits()
 	{
-		var game = SetUp();
+		var game = Session.Ready();
 		TitleManager title = Object.FindObjectOfType<TitleManager>();
 		game.Do("UpArrow");
 		Assert.Equal(3, Session.Get<int>(title, "SelectedIndex"));
@@ -59,7 +53,7 @@ public class TitleTests
 	[Fact]
 	public void OptionsChangeScreenVolumeAndDirectionAndAreSavedOnClose()
 	{
-		var game = SetUp();
+		var game = Session.Ready();
 		game.Do("DownArrow", "DownArrow", "Z", "wait 20", "DownArrow", "RightArrow", "RightArrow");
 		Assert.Contains("フルスクリーン", game.Screen());
 		OptionMenu option = Object.FindObjectOfType<OptionMenu>();
@@ -84,7 +78,7 @@ public class TitleTests
 	[Fact]
 	public void NameEntryAddsMovesCyclesDeletesAndSwitchesPage()
 	{
-		var game = SetUp();
+		var game = Session.Ready();
 		game.Do("DownArrow", "DownArrow", "Z", "wait 20", "Z", "wait 20");
 		NameEntry entry = Object.FindObjectOfType<NameEntry>();
 		for (int i = 0; i < 9; i++) game.Do("X");
@@ -112,7 +106,7 @@ public class TitleTests
 
 	static Session OpenKeyConfig()
 	{
-		return SetUp().Do("pad P", "DownArrow", "DownArrow", "Z", "wait 20", "UpArrow", "Z", "wait 40");
+		return Session.Ready().Do("pad P", "DownArrow", "DownArrow", "Z", "wait 20", "UpArrow", "Z", "wait 40");
 	}
 
 	[Fact]
@@ -149,7 +143,7 @@ public class TitleTests
 	[Fact]
 	public void KeyConfigWithoutAPadOpensNothing()
 	{
-		var game = SetUp();
+		var game = Session.Ready();
 		game.Do("DownArrow", "DownArrow", "Z", "wait 20", "UpArrow", "Z", "wait 40");
 		Assert.DoesNotContain("設定したいボタンを押してください", game.Screen());
 		Assert.Equal((int)SoundManager.eSE.CANCEL, Session.Get<CriAtomSource>(SoundManager.Instance, "atomSourceSE").playing[^1]);
@@ -158,7 +152,7 @@ public class TitleTests
 	[Fact]
 	public void SaveFileIsTheEncodedJson()
 	{
-		var game = SetUp();
+		var game = Session.Ready();
 		string text = File.ReadAllText(Path.Combine(game.DataPath, "save.dat"));
 		Assert.Matches("^[0-9]+$", text);
 		SaveData.Content saved = JsonUtility.FromJson<SaveData.Content>(SaveData.decode(text, "YOUR_SAVE_KEY"));
@@ -169,7 +163,7 @@ public class TitleTests
 	[Fact]
 	public void F12WritesABlankScreenshot()
 	{
-		var game = SetUp();
+		var game = Session.Ready();
 		File.Delete("screenshot.png");
 		game.Do("F12");
 		byte[] png = File.ReadAllBytes("screenshot.png");

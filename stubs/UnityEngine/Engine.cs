@@ -27,6 +27,8 @@ namespace UnityEngine
 
 		/// <summary>The scene loaded last.</summary>
 		public static string SceneName { get; private set; }
+		/// <summary>Exceptions the scripts threw (logged, as Unity does, and the frame went on).</summary>
+		public static int Exceptions;
 		/// <summary>Set by Application.Quit.</summary>
 		public static bool QuitRequested { get; internal set; }
 		/// <summary>Application.persistentDataPath.</summary>
@@ -53,6 +55,7 @@ namespace UnityEngine
 			AxisValues.Clear();
 			Pads.Clear();
 			QuitRequested = false;
+			Exceptions = 0;
 			DeferAwake = false;
 			BuildingAsset = false;
 			Time.frameCount = 0;
@@ -260,6 +263,11 @@ namespace UnityEngine
 		public static void Log(object message) { Console.WriteLine(message); }
 		public static void LogWarning(object message) { Console.WriteLine(message); }
 		public static void LogError(object message) { Console.WriteLine(message); }
+		public static void LogException(Exception exception)
+		{
+			Engine.Exceptions++;
+			Console.WriteLine(exception.GetType().Name + ": " + exception.Message + "\n" + exception.StackTrace);
+		}
 	}
 
 	public struct Resolution

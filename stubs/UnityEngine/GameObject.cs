@@ -211,7 +211,15 @@ namespace UnityEngine
 				MethodInfo m = t.GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
 				if (m != null)
 				{
-					m.Invoke(this, null);
+					try
+					{
+						m.Invoke(this, null);
+					}
+					catch (TargetInvocationException e)
+					{
+						// As in Unity: the exception is logged and the frame goes on.
+						Debug.LogException(e.InnerException);
+					}
 					return;
 				}
 			}
@@ -264,7 +272,18 @@ namespace UnityEngine
 		internal void Step()
 		{
 			if (finished) return;
-			if (!routine.MoveNext())
+			bool more;
+			try
+			{
+				more = routine.MoveNext();
+			}
+			catch (Exception e)
+			{
+				// As in Unity: the exception is logged and only this coroutine ends.
+				Debug.LogException(e);
+				more = false;
+			}
+			if (!more)
 			{
 				finished = true;
 				owner.coroutines.Remove(this);
