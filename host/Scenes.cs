@@ -12,6 +12,7 @@ public static partial class Scenes
 		Prefabs();
 		Engine.RegisterScene("title", Title);
 		Engine.RegisterScene("stage_select", StageSelect);
+		Engine.RegisterScene("edit_select", EditSelect);
 		Engine.RegisterScene("main", MainScene);
 	}
 

@@ -158,6 +158,30 @@ public static partial class Scenes
 		Build.Set(manager, "NotFoundText", notFound);
 	}
 
+	static void EditSelect()
+	{
+		Managers(false);
+		RectTransform canvas = Canvas();
+		StageView(canvas, false, null, null);
+
+		RectTransform layout = Build.Rect("List", canvas, -500, 400, 600, 900);
+		RectTransform cursor = Build.Picture("Cursor", canvas).rectTransform;
+		cursor.gameObject.SetActive(false);
+		Text title = Build.Label("Title", canvas, "エディット", -700, 480);
+		Text page = Build.Label("Page", canvas, string.Empty, -300, 480);
+		PictoText keyHelp = Build.Picto("KeyHelp", canvas, 0, -520);
+		DialogWindow dialog = Dialog(canvas);
+
+		EditSelectManager manager = Build.Object("EditSelectManager").AddComponent<EditSelectManager>();
+		Build.Set(manager, "Cursor", cursor);
+		Build.Set(manager, "Layout", layout);
+		Build.Set(manager, "KeyHelpText", keyHelp);
+		Build.Set(manager, "StageSelectItemPrefab", StageRow);
+		Build.Set(manager, "PageNumText", page);
+		Build.Set(manager, "SheneTitleText", title);
+		Build.Set(manager, "DialogWindow", dialog);
+	}
+
 	static void MainScene()
 	{
 		Managers(false);

@@ -1026,17 +1026,19 @@ public class PRGameManager : MonoBehaviour
 		}
 		UpdateBlockPlates( move:0, index:-1 );
 
-		// 水
-		UpdateWaterHeight( WaterHeight, 0 );
-
-		SetWaterType( (eWaterType)data.waterType );
-
 		// カーソル
+		// Placed before the water type, whose cursor update would otherwise read the old
+		// position, which a smaller map no longer holds.
 		int _cursorX = Xnum/2;
 		int _cursorY = Ynum/2;
 		CursorPos.Set( _cursorX, _cursorY, GetHeight(_cursorX, _cursorY) );
 		Cursor.transform.localPosition = GetPosition( CursorPos.x, CursorPos.y, CursorPos.z );
 		UpdateCursor(  CursorPos.x, CursorPos.y, CursorPos.z );
+
+		// 水
+		UpdateWaterHeight( WaterHeight, 0 );
+
+		SetWaterType( (eWaterType)data.waterType );
 
 		if( StageTitleText != null )
 		{

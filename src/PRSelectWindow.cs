@@ -449,11 +449,11 @@ public class PRSelectWindow : MonoBehaviour {
 			// The player sprite cannot be turned through its parent, so its image is swapped for
 			// the direction instead.
 			if (BlockIDs[i] == PRGameManager.eBlockId.START) {
-				UnityEngine.UI.Image image = Blocks [i].gameObject.GetComponentInChildren<UnityEngine.UI.Image> ();
+				UnityEngine.UI.Image image = Blocks [i].gameObject.GetComponentInChildren<UnityEngine.UI.Image> (true);
 				PRPlayer player = PlayerPrefab.GetComponent<PRPlayer> ();
 				image.sprite = player.GetSprite (direction);
 			}
-			else if(Blocks[i].gameObject.GetComponentInChildren<UnityEngine.UI.Image>() == null){
+			else if(Blocks[i].gameObject.GetComponentInChildren<UnityEngine.UI.Image>(true) == null){
 				iTween.RotateTo(Blocks[i].GetChild(0).GetChild(0).gameObject, iTween.Hash ("rotation", new Vector3 (0, direction, 0), "time", time, "islocal", true));
 			}
 		}

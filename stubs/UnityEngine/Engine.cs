@@ -266,7 +266,8 @@ namespace UnityEngine
 		public static void LogException(Exception exception)
 		{
 			Engine.Exceptions++;
-			Console.WriteLine(exception.GetType().Name + ": " + exception.Message + "\n" + exception.StackTrace);
+			string trace = exception.StackTrace ?? string.Empty;
+			Console.WriteLine(exception.GetType().Name + ": " + exception.Message + " " + trace.Split('\n')[0].Trim());
 		}
 	}
 

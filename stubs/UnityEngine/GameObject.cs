@@ -112,14 +112,16 @@ namespace UnityEngine
 			return null;
 		}
 
-		public T GetComponentInChildren<T>()
+		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
+
+		public T GetComponentInChildren<T>(bool includeInactive)
 		{
-			if (!activeInHierarchy) return default(T);
+			if (!includeInactive && !activeInHierarchy) return default(T);
 			T found = GetComponent<T>();
 			if (found != null) return found;
 			foreach (Transform child in transformValue.children)
 			{
-				found = child.gameObject.GetComponentInChildren<T>();
+				found = child.gameObject.GetComponentInChildren<T>(includeInactive);
 				if (found != null) return found;
 			}
 			return default(T);
