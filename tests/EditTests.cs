@@ -11,11 +11,17 @@ public class EditTests
 		return Session.Ready().Do("DownArrow", "Z", "wait 60");
 	}
 
+	static readonly string Key = (string)typeof(PRGameManager).GetField("EncryptKey", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+
 	/// <summary>Writes a stage file as the editor saves it.</summary>
 	public static void SaveFile(Session game, string file, Stage stage)
 	{
-		string key = (string)typeof(PRGameManager).GetField("EncryptKey", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-		File.WriteAllText(Path.Combine(game.DataPath, file), SaveData.encode(JsonUtility.ToJson(stage), key));
+		File.WriteAllText(Path.Combine(game.DataPath, file), SaveData.encode(JsonUtility.ToJson(stage), Key));
+	}
+
+	public static Stage ReadFile(Session game, string file)
+	{
+		return JsonUtility.FromJson<Stage>(SaveData.decode(File.ReadAllText(Path.Combine(game.DataPath, file)), Key));
 	}
 
 	[Fact]
