@@ -72,6 +72,23 @@ public class StageRuleTests
 	}
 
 	[Fact]
+	public void PlayerSwimsAcrossWaterAndDrownsInMagma()
+	{
+		var game = Session.Ready();
+		var stage = Stages.Flat(5).Put(0, 2, 1, Id.TILE_00).Put(0, 2, 2, Id.START);
+		stage.playerDirection = (int)PRPlayer.eDirection.BR;
+		stage.waterHeight = 2;
+		PRPlayer player = Run(game, stage, 100);
+		Assert.Equal("SWIM", Session.Get(player, "State").ToString());
+		Assert.Equal(new Vector3(2, 2, 1), player.PositionInStage);
+
+		stage.waterType = (int)PRGameManager.eWaterType.MAGMA;
+		player = Run(game, stage, 100);
+		Assert.Equal("DROWN", Session.Get(player, "State").ToString());
+		Assert.Equal(new Vector3(1, 2, 1), player.PositionInStage);
+	}
+
+	[Fact]
 	public void RedSwitchTurnsRedArrowsAndElevatorsOnly()
 	{
 		var game = Session.Ready();

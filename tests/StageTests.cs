@@ -149,7 +149,11 @@ public class StageTests
 		Assert.Equal(Id.ARROW_TR, PRGameManager.Instance.GetBlockId(4, 0, 1));
 		Assert.Empty(Stages.Plates(PRGameManager.Instance));
 
-		game.Do("C", "C 400");
+		game.Do("C");
+		Engine.HoldKey(KeyCode.C);
+		Engine.Frame();
+		Assert.Equal(4.0f, Session.Get<float>(Session.Get<PRPlayer>(PRGameManager.Instance, "Player"), "Speed"));
+		game.Do("C 300");
 		Assert.True(TestGame.RunUntil(() => game.Screen().Contains("ステージエディットで 新しいブロックが使えるようになりました！ [51]"), 900));
 		SaveData.StageResult result = SaveData.GetContent().GetStageResult("はじめの一歩");
 		Assert.True(result.clear);
