@@ -117,23 +117,44 @@ public static partial class Scenes
 		return game;
 	}
 
-	static void StageSelect()
+	/// <summary>
+	/// What both select scenes hold: the stage preview, the list of rows with its cursor, title,
+	/// page and key help, the dialog, and the manager of type T with those fields set.
+	/// </summary>
+	static T ListScene<T>(string title, out RectTransform canvas) where T : MonoBehaviour
 	{
 		Managers(false);
-		RectTransform canvas = Canvas();
+		canvas = Canvas();
 		StageView(canvas, false, null, null);
 
 		RectTransform layout = Build.Rect("List", canvas, -500, 400, 600, 900);
 		RectTransform cursor = Build.Picture("Cursor", canvas).rectTransform;
 		cursor.gameObject.SetActive(false);
-		Text title = Build.Label("Title", canvas, string.Empty, -700, 480);
+		Text titleText = Build.Label("Title", canvas, title, -700, 480);
 		Text page = Build.Label("Page", canvas, string.Empty, -300, 480);
 		PictoText keyHelp = Build.Picto("KeyHelp", canvas, 0, -520);
-		GameObject notFound = Build.Label("NotFound", canvas, "ステージが見つかりませんでした", 400, 0).gameObject;
+		DialogWindow dialog = Dialog(canvas);
+
+		T manager = Build.Object(typeof(T).Name).AddComponent<T>();
+		Build.Set(manager, "Cursor", cursor);
+		Build.Set(manager, "Layout", layout);
+		Build.Set(manager, "KeyHelpText", keyHelp);
+		Build.Set(manager, "StageSelectItemPrefab", StageRow);
+		Build.Set(manager, "PageNumText", page);
+		Build.Set(manager, "SheneTitleText", titleText);
+		Build.Set(manager, "DialogWindow", dialog);
+		return manager;
+	}
+
+	static void StageSelect()
+	{
+		StageSelectManager manager = ListScene<StageSelectManager>(string.Empty, out RectTransform canvas);
+		Build.Set(manager, "NotFoundText", Build.Label("NotFound", canvas, "ステージが見つかりませんでした", 400, 0).gameObject);
 
 		RectTransform info = Build.Window("InfoWindow", canvas);
 		InfoWindow infoWindow = info.gameObject.AddComponent<InfoWindow>();
 		Build.Set(infoWindow, "Text", Build.Label("Text", info, string.Empty));
+		Build.Set(manager, "InfoWindow", infoWindow);
 
 		RectTransform search = Build.Window("SearchWindow", canvas);
 		SearchWindow searchWindow = search.gameObject.AddComponent<SearchWindow>();
@@ -142,44 +163,12 @@ public static partial class Scenes
 		for (int i = 0; i < labels.Length; i++) orders.Add(Build.Label(labels[i], search, labels[i], 0, 150 - 100 * i).rectTransform);
 		Build.Set(searchWindow, "Cursor", Build.Picture("Cursor", search).rectTransform);
 		Build.Set(searchWindow, "Contents", orders);
-
-		DialogWindow dialog = Dialog(canvas);
-
-		StageSelectManager manager = Build.Object("StageSelectManager").AddComponent<StageSelectManager>();
-		Build.Set(manager, "Cursor", cursor);
-		Build.Set(manager, "Layout", layout);
-		Build.Set(manager, "KeyHelpText", keyHelp);
-		Build.Set(manager, "StageSelectItemPrefab", StageRow);
-		Build.Set(manager, "PageNumText", page);
-		Build.Set(manager, "SheneTitleText", title);
-		Build.Set(manager, "InfoWindow", infoWindow);
-		Build.Set(manager, "DialogWindow", dialog);
 		Build.Set(manager, "SearchWindow", searchWindow);
-		Build.Set(manager, "NotFoundText", notFound);
 	}
 
 	static void EditSelect()
 	{
-		Managers(false);
-		RectTransform canvas = Canvas();
-		StageView(canvas, false, null, null);
-
-		RectTransform layout = Build.Rect("List", canvas, -500, 400, 600, 900);
-		RectTransform cursor = Build.Picture("Cursor", canvas).rectTransform;
-		cursor.gameObject.SetActive(false);
-		Text title = Build.Label("Title", canvas, "エディット", -700, 480);
-		Text page = Build.Label("Page", canvas, string.Empty, -300, 480);
-		PictoText keyHelp = Build.Picto("KeyHelp", canvas, 0, -520);
-		DialogWindow dialog = Dialog(canvas);
-
-		EditSelectManager manager = Build.Object("EditSelectManager").AddComponent<EditSelectManager>();
-		Build.Set(manager, "Cursor", cursor);
-		Build.Set(manager, "Layout", layout);
-		Build.Set(manager, "KeyHelpText", keyHelp);
-		Build.Set(manager, "StageSelectItemPrefab", StageRow);
-		Build.Set(manager, "PageNumText", page);
-		Build.Set(manager, "SheneTitleText", title);
-		Build.Set(manager, "DialogWindow", dialog);
+		ListScene<EditSelectManager>("エディット", out RectTransform canvas);
 	}
 
 	static void MainScene()
