@@ -108,7 +108,7 @@ public class GUITween : MonoBehaviour {
 				break;
 			case EaseType.easeOutQuart:
 				v = time - 1;
-				t = v * v * v * v + 1;
+				t = -(v * v * v * v - 1);
 				break;
 			case EaseType.easeInOutQuart:
 				v = time / 0.5f;
@@ -116,7 +116,7 @@ public class GUITween : MonoBehaviour {
 					t = 0.5f * v * v * v * v;
 				} else {
 					v = v - 2;
-					t = 0.5f * (v * v * v * v + 2);
+					t = -0.5f * (v * v * v * v - 2);
 				}
 				break;
 			case EaseType.easeInQuint:

@@ -524,6 +524,11 @@ public class NameEntry : MonoBehaviour
     {
         NameIndex = 0;
         ChangedCharIndex = -1;
+        // Slots left from an earlier, longer name are cleared first.
+        for (int i = 0; i < MaxNum; ++i)
+        {
+            NameTextLst[i].text = string.Empty;
+        }
         if (name.Length > 0)
         {
             // One UTF-16 unit goes into each slot, and at most MaxNum characters are loaded.

@@ -1071,8 +1071,8 @@ public class PRGameManager : MonoBehaviour
 
 	public Vector3 GetStagePosition( float x, float y, float z )
 	{
-		// This uses the same integer half sizes as GetPosition.
-		return new Vector3( Xnum/2 - x / BlockSize, Znum/2 - z / BlockHeight, Ynum/2 - y / BlockSize );
+		// This undoes GetPosition, with the same integer half sizes: local y is the height, local z the row.
+		return new Vector3( Xnum/2 + x / BlockSize, Ynum/2 + z / BlockSize, Znum/2 + y / BlockHeight );
 	}
 
 	public int GetHeight( float x, float y, bool isAll = false )
@@ -1832,8 +1832,12 @@ public class PRGameManager : MonoBehaviour
 
 			case eZoom.PLAYER:
 				_scale = 2.0f;
-				// The player zoom needs Player to be set.
-				_toPos = StageRoot.transform.localRotation * -Player.transform.localPosition * _scale;
+				// Without a player (removed by a blast, or a stage without a start), the view keeps
+				// its last target.
+				if( Player != null )
+				{
+					_toPos = StageRoot.transform.localRotation * -Player.transform.localPosition * _scale;
+				}
 				break;
 			}
 			_toScale.Set( _scale, _scale, _scale );
@@ -1956,7 +1960,7 @@ public class PRGameManager : MonoBehaviour
 	{
 		// The stored height is kept within 1 to 9.
 		WaterHeight = Mathf.Clamp( h, 1, 9 );
-		UpdateWaterHeight( h );
+		UpdateWaterHeight( WaterHeight );
 		var _posX = Mathf.RoundToInt( CursorPos.x );
 		var _posY = Mathf.RoundToInt( CursorPos.y );
 		var _posZ = GetHeight( _posX, _posY, false );

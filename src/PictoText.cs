@@ -44,6 +44,12 @@ public class PictoText : MonoBehaviour
 
 	public void SetText(string text){
 
+		// Sprite.Create makes a new sprite for each pictograph, so the old ones go with their pieces.
+		foreach (GameObject line in lines) {
+			foreach (Image image in line.GetComponentsInChildren<Image>(true)) {
+				Destroy(image.sprite);
+			}
+		}
 		for (int i = this.transform.childCount - 1; i >= 0; i--) {
 			DestroyObject(this.transform.GetChild(i).gameObject);
 		}

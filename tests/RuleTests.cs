@@ -102,6 +102,23 @@ public class RuleTests
 	}
 
 	[Fact]
+	public void QuarticEasesGoFromTheStartToTheTargetWithoutJumping()
+	{
+		TestGame.Fresh();
+		foreach (GUITween.EaseType ease in new[] { GUITween.EaseType.easeOutQuart, GUITween.EaseType.easeInOutQuart })
+		{
+			RectTransform panel = new GameObject("Panel").AddComponent<RectTransform>();
+			GUITween.ValueTo(panel, null, GUITween.Hash("duration", 1f, "x", 100f, "ease", ease));
+			for (int i = 0; i < 60; i++)
+			{
+				Engine.Frame();
+				Assert.InRange(panel.anchoredPosition.x, 0f, 100f);
+			}
+			Assert.Equal(100f, panel.anchoredPosition.x, 3);
+		}
+	}
+
+	[Fact]
 	public void DialogAnswersYesNoAndTreatsNoAsYesWhenAsked()
 	{
 		DialogWindow dialog = DialogScene();

@@ -127,6 +127,14 @@ public class StageRuleTests
 		Assert.Equal(Id.NONE, manager.GetBlockId(2, 0, 1));
 		Assert.Equal(Id.YELLOW_BOMB, manager.GetBlockId(3, 0, 1));
 		Assert.Equal(Id.TILE_00, manager.GetBlockId(0, 0, 0));
+
+		// A blast beside the walking player removes it; the player zoom then holds still.
+		var stage = Stages.Flat(5).Put(0, 2, 1, Id.START).Put(1, 2, 0, Id.RED_SWITCH_OFF).Put(1, 3, 1, Id.RED_BOMB);
+		stage.playerDirection = (int)PRPlayer.eDirection.BR;
+		int errors = Engine.Exceptions;
+		Assert.Null(Run(game, stage, 120));
+		Assert.Equal(Id.RED_SWITCH_ON, PRGameManager.Instance.GetBlockId(1, 2, 0));
+		Assert.Equal(errors, Engine.Exceptions);
 	}
 
 	[Fact]

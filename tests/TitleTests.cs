@@ -100,6 +100,8 @@ public class TitleTests
 		game.Do("X", "X", "C", "wait 20");
 		Assert.Equal("かろ", SaveData.GetContent().ownerName);
 		Assert.Contains("かろ", game.Screen());
+		entry.SetName("か");
+		Assert.Equal("か", entry.GetName());
 	}
 
 	static readonly string[] NewLayout = { "JoystickButton10", "JoystickButton11", "JoystickButton12", "JoystickButton13", "JoystickButton5", "JoystickButton6", "JoystickButton7", "JoystickButton8", "JoystickButton14", "JoystickButton15", "JoystickButton16" };
