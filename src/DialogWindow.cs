@@ -63,7 +63,7 @@ public class DialogWindow : MonoBehaviour
                             if (OnYesFunc != null)
                             {
                                 OnYesFunc();
-                                SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.OK);
+                                SoundManager.Instance.PlaySE(SoundManager.eSE.OK);
                             }
                             break;
                         case eIndex.NO:
@@ -71,7 +71,7 @@ public class DialogWindow : MonoBehaviour
                             if (OnNoFunc != null)
                             {
                                 OnNoFunc();
-                                SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.CANCEL);
+                                SoundManager.Instance.PlaySE(SoundManager.eSE.CANCEL);
                             }
                             break;
                     }
@@ -83,7 +83,7 @@ public class DialogWindow : MonoBehaviour
                     if (OnNoFunc != null)
                     {
                         OnNoFunc();
-                        SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.CANCEL);
+                        SoundManager.Instance.PlaySE(SoundManager.eSE.CANCEL);
                     }
 
                     Close();
@@ -126,7 +126,7 @@ public class DialogWindow : MonoBehaviour
              "height", Contents[newIndex].sizeDelta.y,
              "scale", new Vector3(1.0f, 1.0f, 1.0f),
              "ease", GUITween.EaseType.easeInOutSine));
-        SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.CURSOR);
+        SoundManager.Instance.PlaySE(SoundManager.eSE.CURSOR);
     }
 
     public void Open(string text, UnityEngine.Events.UnityAction onYes, UnityEngine.Events.UnityAction onNo, bool isNoEqualYes = false)

@@ -58,8 +58,8 @@ public class EditSelectManager : MonoBehaviour
         PageMax = (i - 1) / STAGE_MAX;
 
         // Restored values may exceed this page's item count; LoadStageList clamps the index.
-        SelectedIndex = SingletonMonoBehaviour<MainManager>.Instance.EditSelectIndex;
-        PageNum = SingletonMonoBehaviour<MainManager>.Instance.EditSelectPage;
+        SelectedIndex = MainManager.Instance.EditSelectIndex;
+        PageNum = MainManager.Instance.EditSelectPage;
         LoadStageList(PageNum);
 
         UpdatePageNum();
@@ -77,44 +77,44 @@ public class EditSelectManager : MonoBehaviour
 
         if (InputEx.GetButtonDown(InputEx.Button.A))
         {
-            SingletonMonoBehaviour<MainManager>.Instance.StageFileName = StageSelectItemList[SelectedIndex].GetFileName();
-            SingletonMonoBehaviour<MainManager>.Instance.StageData = StageSelectItemList[SelectedIndex].GetData();
-            SingletonMonoBehaviour<MainManager>.Instance.StageUID = null;
-            SingletonMonoBehaviour<MainManager>.Instance.UnlockID = PRGameManager.eBlockId.NONE;
+            MainManager.Instance.StageFileName = StageSelectItemList[SelectedIndex].GetFileName();
+            MainManager.Instance.StageData = StageSelectItemList[SelectedIndex].GetData();
+            MainManager.Instance.StageUID = null;
+            MainManager.Instance.UnlockID = PRGameManager.eBlockId.NONE;
 
             // Uploaded stages open a confirmation; the scene loads only if YES runs the callback.
             if (StageSelectItemList[SelectedIndex].GetIsUpload())
             {
                 DialogWindow.Open("このステージは投稿済のため編集出来ません\nテストプレイしますか？", () =>{
-                    SingletonMonoBehaviour<MainManager>.Instance.Shene = MainManager.eShene.PLAY;
-                    SingletonMonoBehaviour<FadeManager>.Instance.LoadLevel("main", 0.5f);
-                    SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.OK);
+                    MainManager.Instance.Shene = MainManager.eShene.PLAY;
+                    FadeManager.Instance.LoadLevel("main", 0.5f);
+                    SoundManager.Instance.PlaySE(SoundManager.eSE.OK);
                 }, () =>{
                 }
                 , false
                 );
-                SingletonMonoBehaviour<MainManager>.Instance.Shene = MainManager.eShene.PLAY;
+                MainManager.Instance.Shene = MainManager.eShene.PLAY;
             }
             else
             {
-                SingletonMonoBehaviour<MainManager>.Instance.Shene = MainManager.eShene.EDIT;
-                SingletonMonoBehaviour<FadeManager>.Instance.LoadLevel("main", 0.5f);
+                MainManager.Instance.Shene = MainManager.eShene.EDIT;
+                FadeManager.Instance.LoadLevel("main", 0.5f);
             }
-            SingletonMonoBehaviour<MainManager>.Instance.PreShene = MainManager.eShene.EDIT_SELECT;
-            SingletonMonoBehaviour<MainManager>.Instance.EditSelectIndex = SelectedIndex;
-            SingletonMonoBehaviour<MainManager>.Instance.EditSelectPage = PageNum;
+            MainManager.Instance.PreShene = MainManager.eShene.EDIT_SELECT;
+            MainManager.Instance.EditSelectIndex = SelectedIndex;
+            MainManager.Instance.EditSelectPage = PageNum;
 
-            SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.OK);
+            SoundManager.Instance.PlaySE(SoundManager.eSE.OK);
         }
         else if (InputEx.GetButtonDown(InputEx.Button.B))
         {
-            SingletonMonoBehaviour<MainManager>.Instance.Shene = MainManager.eShene.TITLE;
-            SingletonMonoBehaviour<FadeManager>.Instance.LoadLevel("title", 0.5f);
+            MainManager.Instance.Shene = MainManager.eShene.TITLE;
+            FadeManager.Instance.LoadLevel("title", 0.5f);
 
-            SingletonMonoBehaviour<MainManager>.Instance.EditSelectIndex = SelectedIndex;
-            SingletonMonoBehaviour<MainManager>.Instance.EditSelectPage = PageNum;
+            MainManager.Instance.EditSelectIndex = SelectedIndex;
+            MainManager.Instance.EditSelectPage = PageNum;
 
-            SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.CANCEL);
+            SoundManager.Instance.PlaySE(SoundManager.eSE.CANCEL);
         }
         else if (InputEx.GetButtonRepeat(InputEx.Button.U) && !InputEx.GetButton(InputEx.Button.D))
         {
@@ -237,7 +237,7 @@ public class EditSelectManager : MonoBehaviour
             PRGameManager.Instance.DeleteStage();
             PRGameManager.Instance.CreateStage(StageSelectItemList[SelectedIndex].GetData());
             PRGameManager.Instance.UpdateZoom(0.0f);
-            SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.CURSOR);
+            SoundManager.Instance.PlaySE(SoundManager.eSE.CURSOR);
         }
         StageSelectItemList[SelectedIndex].SetSelect(true);
         StageSelectItemList[SelectedIndex].UpdateIcon();
@@ -263,7 +263,7 @@ public class EditSelectManager : MonoBehaviour
             UpdatePageNum();
             if (move != 0)
             {
-                SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.CURSOR);
+                SoundManager.Instance.PlaySE(SoundManager.eSE.CURSOR);
             }
         }
     }

@@ -301,8 +301,7 @@ public class InputEx
 			if (time >= 0.0f) {
 				// Example: 0.6 s held over LONG 1.2 gives 0.5; after the long press fires, this
 				// reports 0 until release.
-				float	prate = Mathf.Clamp01(pressTime[(int)btn] / LONG);
-				ret = prate;
+				ret = Mathf.Clamp01(pressTime[(int)btn] / LONG);
 			}
 		} else {
 			ret = 0.0f;

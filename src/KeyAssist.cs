@@ -43,13 +43,13 @@ public class KeyAssist : MonoBehaviour
 
 		Vector2 s = rect.sizeDelta;
 		// The width comes from the caller, so the popup is sized to the text it holds.
-		s.x = (float)width;
+		s.x = width;
 		rect.sizeDelta = s;
 
-		UnityAction callback = new UnityAction(() =>
+		UnityAction callback = () =>
 		{
 			State = eState.OPEN;
-		});
+		};
 
 		GUITween.ValueTo(rect,
 						cg,
@@ -63,10 +63,10 @@ public class KeyAssist : MonoBehaviour
 	public void Close()
 	{
 		State = eState.CLOSE_START;
-		UnityAction callback = new UnityAction(() =>
+		UnityAction callback = () =>
 		{
 			State = eState.CLOSE;
-		});
+		};
 
 		GUITween.ValueTo(rect,
 						cg,

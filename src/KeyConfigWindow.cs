@@ -123,13 +123,13 @@ public class KeyConfigWindow : MonoBehaviour
 					SaveData.Key add = new SaveData.Key();
 					add.key = (int)code;
 					keyConfig.Add(add);
-					SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.OK);
+					SoundManager.Instance.PlaySE(SoundManager.eSE.OK);
 					break;
 				}
 				if ((axisKey != null)&&(!overlap))
 				{
 					keyConfig.Add(axisKey);
-					SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.OK);
+					SoundManager.Instance.PlaySE(SoundManager.eSE.OK);
 					break;
 				}
 				yield return null;
@@ -151,12 +151,12 @@ public class KeyConfigWindow : MonoBehaviour
 		// Applied before the dialog so the new layout can be used to answer it.
 		InputEx.Set(keyConfig);
 
-		DialogWindow.Open("この設定でよろしいですか？", new UnityAction(() =>
+		DialogWindow.Open("この設定でよろしいですか？", () =>
 		{
 			SaveData.GetContent().keyConfig = keyConfig;
 			Close();
-		})
-		,new UnityAction(() =>
+		}
+		,() =>
 		{
 			// On refusal the default layout and the old one over it come back; in forced mode
 			// recording starts again instead of closing.
@@ -167,7 +167,7 @@ public class KeyConfigWindow : MonoBehaviour
 			}else{
 				Close();
 			}
-		}),false);
+		},false);
 	}
 
 	public void Open(bool isForce = false)
@@ -184,11 +184,11 @@ public class KeyConfigWindow : MonoBehaviour
 		}
 		State = eState.OPEN_START;
 
-		UnityAction callback = new UnityAction(() =>
+		UnityAction callback = () =>
 		{
 			State = eState.OPEN;
 
-		});
+		};
 
 		GUITween.ValueTo(this.GetComponent<RectTransform>(),
 			this.GetComponent<CanvasGroup>(),
@@ -214,12 +214,12 @@ public class KeyConfigWindow : MonoBehaviour
 		}
 		State = eState.CLOSE_START;
 
-		UnityAction callback = new UnityAction(() =>
+		UnityAction callback = () =>
 		{
 			State = eState.CLOSE;
 			// Refreshes the title key help so it shows the layout just saved.
 			TitleManager.Instance.UpdateKeyHelp();
-		});
+		};
 
 		GUITween.ValueTo(this.GetComponent<RectTransform>(),
 			this.GetComponent<CanvasGroup>(),

@@ -338,13 +338,12 @@ public class NameEntry : MonoBehaviour
     #region 文字部
     void UpdateChar()
     {
-        int type = SelectedType;
         int list = 0;
         for (int i = 0; i < CharTextLst.Count; ++i)
         {
             // Only the first grid (index 0) of each page is shown. Each page's first grid must
             // hold at least 50 entries, one per generated cell.
-            CharTextLst[i].text = CharList[type][list][i];
+            CharTextLst[i].text = CharList[SelectedType][list][i];
         }
         for (int i = 0; i < TypeList.Count; ++i )
         {
@@ -553,7 +552,7 @@ public class NameEntry : MonoBehaviour
     public void Open()
     {
         // Ignores repeated opens while opening or open.
-        if (State == eState.OPEN | State == eState.OPEN_START)
+        if (State == eState.OPEN || State == eState.OPEN_START)
         {
             return;
         }
@@ -578,7 +577,7 @@ public class NameEntry : MonoBehaviour
 
     public void Close()
     {
-        if (State == eState.CLOSE_START | State == eState.CLOSE)
+        if (State == eState.CLOSE_START || State == eState.CLOSE)
         {
             return;
         }
@@ -623,7 +622,7 @@ public class NameEntry : MonoBehaviour
     {
         // CLOSE_START still counts as open, so callers see the panel until the close tween
         // finishes.
-        return (State == eState.OPEN) | (State == eState.OPEN_START) | (State == eState.CLOSE_START);
+        return (State == eState.OPEN) || (State == eState.OPEN_START) || (State == eState.CLOSE_START);
     }
 
     public void SetOnCloseFunc(UnityAction action)

@@ -164,7 +164,7 @@ public class OptionMenu : MonoBehaviour
 					NameEntryWindow.SetName(SaveData.GetContent().ownerName);
 					NameEntryWindow.Open();
 					TitleManager.Instance.UpdateKeyHelp();
-					SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.OK);
+					SoundManager.Instance.PlaySE(SoundManager.eSE.OK);
 					break;
 				case (int) eIndex.KEY:
 					// Key config opens only when at least one joystick is connected; otherwise the
@@ -172,10 +172,10 @@ public class OptionMenu : MonoBehaviour
 					if (Input.GetJoystickNames().Length > 0) {
 						KeyConfigWindow.Open(false);
 						TitleManager.Instance.UpdateKeyHelp();
-						SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.OK);
+						SoundManager.Instance.PlaySE(SoundManager.eSE.OK);
 					}
 					else {
-						SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.CANCEL);
+						SoundManager.Instance.PlaySE(SoundManager.eSE.CANCEL);
 					}
 					break;
 				}
@@ -183,7 +183,7 @@ public class OptionMenu : MonoBehaviour
 			else if (InputEx.GetButtonDown(InputEx.Button.B) == true) {
 				// キャンセル
 				Close();
-				SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.CANCEL);
+				SoundManager.Instance.PlaySE(SoundManager.eSE.CANCEL);
 			}
 			else if (InputEx.GetButtonRepeat(InputEx.Button.U) == true && InputEx.GetButton(InputEx.Button.D) == false) {
 				MoveCursor(-1);
@@ -254,7 +254,7 @@ public class OptionMenu : MonoBehaviour
 		// 移動
 		GUITween.ValueTo(Cursor, null, GUITween.Hash("duration",0.1f, "x",Contents[move_index].localPosition.x, "y",Contents[move_index].localPosition.y, "width",Contents[move_index].sizeDelta.x, "height",Contents[move_index].sizeDelta.y, "scale",new Vector3(1,1,1), "ease",GUITween.EaseType.easeInOutSine));
 		
-		SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.CURSOR);
+		SoundManager.Instance.PlaySE(SoundManager.eSE.CURSOR);
 	}
 	
 	/// <summary>
@@ -283,7 +283,7 @@ public class OptionMenu : MonoBehaviour
 		// SaveData
 		if (SaveData.GetContent().screen != screen) {
 			SaveData.GetContent().screen = screen;
-			SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.CURSOR);
+			SoundManager.Instance.PlaySE(SoundManager.eSE.CURSOR);
 		}
 	}
 	
@@ -304,11 +304,11 @@ public class OptionMenu : MonoBehaviour
 		// SaveData
 		if (SaveData.GetContent().BGMVolume != value) {
 			SaveData.GetContent().BGMVolume  = value;
-			SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.CURSOR);
+			SoundManager.Instance.PlaySE(SoundManager.eSE.CURSOR);
 		}
 		
 		// Runs even with move 0, so opening the menu also applies the saved volume.
-		SingletonMonoBehaviour<SoundManager>.Instance.UpdateVolume();
+		SoundManager.Instance.UpdateVolume();
 	}
 	
 	
@@ -327,10 +327,10 @@ public class OptionMenu : MonoBehaviour
 		// SaveData
 		if (SaveData.GetContent().SEVolume != value) {
 			SaveData.GetContent().SEVolume  = value;
-			SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.CURSOR);
+			SoundManager.Instance.PlaySE(SoundManager.eSE.CURSOR);
 		}
 		
-		SingletonMonoBehaviour<SoundManager>.Instance.UpdateVolume();
+		SoundManager.Instance.UpdateVolume();
 	}
 	
 	/// <summary>
@@ -352,7 +352,7 @@ public class OptionMenu : MonoBehaviour
 		// SaveData
 		if (SaveData.GetContent().direction != direction) {
 			SaveData.GetContent().direction  = direction;
-			SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.CURSOR);
+			SoundManager.Instance.PlaySE(SoundManager.eSE.CURSOR);
 		}
 	}
 	

@@ -85,14 +85,14 @@ public class PREditorMenu : MonoBehaviour
 						
 						// Saves before the fade; StartPutMode and Close run from the fade callback
 						// after 0.5 s.
-						SingletonMonoBehaviour<FadeManager>.Instance.CallFunc(() =>
+						FadeManager.Instance.CallFunc(() =>
 							{
 								PRGameManager.Instance.StartPutMode(null);
 								Close();
 							}
 						, 0.5f);
 						
-						SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.OK);
+						SoundManager.Instance.PlaySE(SoundManager.eSE.OK);
 					}
 					else {
 						// Adds one tag for each missing element, so several problems can show at
@@ -114,22 +114,22 @@ public class PREditorMenu : MonoBehaviour
 						DialogWindow.Open(playable, () =>
 						{
 						}, null, false);
-						SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.CANCEL);
+						SoundManager.Instance.PlaySE(SoundManager.eSE.CANCEL);
 					}
 					break;
 				case (int) eIndex.NAME:
 					NameEntryWindow.Open();
 					PRGameManager.Instance.UpdateKeyHelp();
-					SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.OK);
+					SoundManager.Instance.PlaySE(SoundManager.eSE.OK);
 					break;
 				case (int) eIndex.END:
 					// Saves the stage before the scene load starts.
 					PRGameManager.Instance.Save();
 					
-					SingletonMonoBehaviour<MainManager>.Instance.Shene = MainManager.eShene.EDIT_SELECT;
-					SingletonMonoBehaviour<FadeManager>.Instance.LoadLevel("edit_select", 0.5f);
+					MainManager.Instance.Shene = MainManager.eShene.EDIT_SELECT;
+					FadeManager.Instance.LoadLevel("edit_select", 0.5f);
 					
-					SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.OK);
+					SoundManager.Instance.PlaySE(SoundManager.eSE.OK);
 					break;
 				}
 			}
@@ -137,7 +137,7 @@ public class PREditorMenu : MonoBehaviour
 					 InputEx.GetButtonDown(InputEx.Button.X) == true) {
 				// キャンセル
 				Close();
-				SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.CANCEL);
+				SoundManager.Instance.PlaySE(SoundManager.eSE.CANCEL);
 			}
 			else if (InputEx.GetButtonRepeat(InputEx.Button.U) == true && InputEx.GetButton(InputEx.Button.D) == false) {
 				MoveCursor(-1);
@@ -196,7 +196,7 @@ public class PREditorMenu : MonoBehaviour
 		// 移動
 		GUITween.ValueTo(Cursor, null, GUITween.Hash("duration",0.1f, "y",Contents[move_index].localPosition.y, "scale",new Vector3(1,1,1), "ease",GUITween.EaseType.easeInOutSine));
 		
-		SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.CURSOR);
+		SoundManager.Instance.PlaySE(SoundManager.eSE.CURSOR);
 	}
 	
 	/// <summary>
@@ -215,7 +215,7 @@ public class PREditorMenu : MonoBehaviour
 		text.text = string.Format("　　水面の高さ[{0,2}]", value);
 		
 		if (last != value) {
-			SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.CURSOR);
+			SoundManager.Instance.PlaySE(SoundManager.eSE.CURSOR);
 		}
 	}
 	
@@ -241,7 +241,7 @@ public class PREditorMenu : MonoBehaviour
 		text.text = string.Format("タイプ変更[{0}]", type[value]);
 		
 		if (last != value) {
-			SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.CURSOR);
+			SoundManager.Instance.PlaySE(SoundManager.eSE.CURSOR);
 		}
 	}
 	
@@ -273,7 +273,7 @@ public class PREditorMenu : MonoBehaviour
 		text.text = string.Format("　マップの広さ[{0:00}]", size);
 		
 		if (last != size) {
-			SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.CURSOR);
+			SoundManager.Instance.PlaySE(SoundManager.eSE.CURSOR);
 		}
 	}
 

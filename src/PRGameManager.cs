@@ -637,8 +637,6 @@ public class PRGameManager : MonoBehaviour
 						var _rootY = Mathf.RoundToInt( CursorPos.y );
 						var _z = GetHeight( _rootX, _rootY, true ) + 1;
 
-						var _removeId = BlockIdList[_rootX][_rootY][_z];
-
 						UnityAction<int, int, int, bool> FillBlock = null;
 						FillBlock = delegate( int x, int y, int z, bool force )
 						{
@@ -1186,11 +1184,7 @@ public class PRGameManager : MonoBehaviour
 			return true;
 		}
 
-		if( BlockSettings[BlockIdList[x][y][z]].isMovable )
-		{
-			return true;
-		}
-		return false;
+		return BlockSettings[BlockIdList[x][y][z]].isMovable;
 	}
 
 	public void DeleteStage()
@@ -1435,7 +1429,7 @@ public class PRGameManager : MonoBehaviour
 		else
 		{
 			var _child = new GameObject();
-			_child.transform.SetParent( _instance.transform.GetChild(0).transform );
+			_child.transform.SetParent( _instance.transform.GetChild(0) );
 			_child.transform.localPosition = Vector3.zero;
 			_child.transform.localRotation = Quaternion.Euler( 0, (int)Direction, 0 );
 			_prefab = (GameObject)Resources.Load( BlockSettings[id].prefabName );
@@ -1520,7 +1514,7 @@ public class PRGameManager : MonoBehaviour
 		else
 		{
 			var _child = new GameObject();
-			_child.transform.SetParent( _instance.transform.GetChild(0).transform );
+			_child.transform.SetParent( _instance.transform.GetChild(0) );
 			_child.transform.localPosition = Vector3.zero;
 			_child.transform.localRotation = Quaternion.Euler( 0, (int)Direction, 0 );
 			_prefab = (GameObject)Resources.Load( BlockSettings[id].prefabName );
@@ -1538,7 +1532,6 @@ public class PRGameManager : MonoBehaviour
 		}
 
 		// The replacement keeps the old sort key, so the plate keeps its place in the ring.
-		var _pos = BlockPlate[index].rect.localPosition;
 		var _sort = BlockPlate[index].sort;
 		Destroy( BlockPlate[index].rect.gameObject );
 
@@ -1595,7 +1588,7 @@ public class PRGameManager : MonoBehaviour
 			{
 				BlockPlate[i].rect.anchoredPosition = new Vector2( -72, -80-i*80 );
 				var _dis = 53.75f;
-				BlockPlate[i].rect.transform.localScale = new Vector3( _dis, _dis, _dis );
+				BlockPlate[i].rect.localScale = new Vector3( _dis, _dis, _dis );
 				var _mt = BlockPlate[i].rect.GetComponent<Image>().material;
 				_mt.SetFloat( "_Saturation", 0 );
 			}
@@ -1639,10 +1632,10 @@ public class PRGameManager : MonoBehaviour
 		float startScale = rect.localScale.x;
 		// Only the plate that ends at angle 0 (mod 360) is drawn at full scale and saturation. The
 		// other plates are half size and grey.
-		float endScale = Mathf.RoundToInt((endAngle % 360)) == 0 ? 107.5f : 53.75f;
+		float endScale = Mathf.RoundToInt(endAngle % 360) == 0 ? 107.5f : 53.75f;
 		float saturation = 0;
 		float startSaturation = material.GetFloat( "_Saturation" );
-		float endSaturation = Mathf.RoundToInt((endAngle % 360)) == 0 ? 1 : 0;
+		float endSaturation = Mathf.RoundToInt(endAngle % 360) == 0 ? 1 : 0;
 		bool isContinue = true;
 
 		float t = 0;
@@ -1691,15 +1684,15 @@ public class PRGameManager : MonoBehaviour
 		{
 			if( WaterRoot.activeInHierarchy )
 			{
-				iTween.MoveTo( WaterRoot.gameObject, iTween.Hash("time", duration, "position", new Vector3(0, -Znum/2*BlockHeight, 0), "islocal", true ) );
-				iTween.ScaleTo( WaterRoot.gameObject, iTween.Hash("time", duration, "scale", new Vector3(Xnum, _y, Ynum), "islocal", true ) );
+				iTween.MoveTo( WaterRoot, iTween.Hash("time", duration, "position", new Vector3(0, -Znum/2*BlockHeight, 0), "islocal", true ) );
+				iTween.ScaleTo( WaterRoot, iTween.Hash("time", duration, "scale", new Vector3(Xnum, _y, Ynum), "islocal", true ) );
 			}
 			else
 			{
 				WaterRoot.SetActive( true );
 				WaterRoot.transform.localPosition = new Vector3(0, -Znum/2*BlockHeight, 0);
 				WaterRoot.transform.localScale = new Vector3( Xnum, _y, Ynum );
-				iTween.Stop( WaterRoot.gameObject );
+				iTween.Stop( WaterRoot );
 			}
 		}
 	}
@@ -1719,12 +1712,12 @@ public class PRGameManager : MonoBehaviour
 		var _active = Mathf.RoundToInt(x - CursorPos.x) != 0 || Mathf.RoundToInt(y - CursorPos.y) != 0 || Mathf.RoundToInt(z - CursorPos.z) != 0;
 
 		// A cell above the top layer is read as NONE, which keeps the index inside the grid.
-		var _nextId = (int)(z+1 >= Znum ? eBlockId.NONE : BlockIdList[Mathf.RoundToInt(x)][Mathf.RoundToInt(y)][Mathf.RoundToInt(z+1)]);
+		var _nextId = z+1 >= Znum ? eBlockId.NONE : BlockIdList[Mathf.RoundToInt(x)][Mathf.RoundToInt(y)][Mathf.RoundToInt(z+1)];
 
 		CursorPos.Set( x, y, z );
 		// Sprite items above the cell lift the cursor by their cursorOffset in height units, so it
 		// shows above them.
-		var _offset = BlockSettings[(eBlockId)_nextId].cursorOffset;
+		var _offset = BlockSettings[_nextId].cursorOffset;
 
 		iTween.MoveTo( Cursor.gameObject, iTween.Hash("time", 0.1f, "position", GetPosition(x, y, z + _offset), "islocal", true, "easetype", iTween.EaseType.easeInOutSine ) );
 
@@ -1737,7 +1730,7 @@ public class PRGameManager : MonoBehaviour
 			}
 			return _active;
 		}
-		else if( _nextId != (int)eBlockId.NONE || !BlockSettings[BlockIdList[Mathf.RoundToInt(x)][Mathf.RoundToInt(y)][Mathf.RoundToInt(z)]].isPut || WaterType == eWaterType.MAGMA && z+1 < WaterHeight )
+		else if( _nextId != eBlockId.NONE || !BlockSettings[BlockIdList[Mathf.RoundToInt(x)][Mathf.RoundToInt(y)][Mathf.RoundToInt(z)]].isPut || WaterType == eWaterType.MAGMA && z+1 < WaterHeight )
 		{
 			CursorProjector.material.SetColor( "_Color", CursorInvalidColor );
 			if( WorningWindow.GetType() != PRWorningWindow.eType.NOT_PUT )
@@ -2007,7 +2000,7 @@ public class PRGameManager : MonoBehaviour
 
 		// For example, Xnum 9 and size 13 give _max 15, which copies the old grid in at offset 3.
 		// The new grid is then read out from offset (15 - 13) / 2 = 1.
-		var _max = Mathf.Max( new int[]{Xnum, Ynum, 15} );
+		var _max = Mathf.Max( Xnum, Ynum, 15 );
 		var _offset = (_max - Xnum)/2;
 		for( int i = 0; i < _max; ++i )
 		{
@@ -2196,7 +2189,6 @@ public class PRGameManager : MonoBehaviour
 	public Stage Load( TextAsset asset )
 	{
 		FileName = string.Empty;
-		var _enc = System.Text.Encoding.UTF8;
 		var _json = SaveData.decode( asset.text, EncryptKey ) + "  \n\n";
 		Debug.Log( "Load json \n"+_json );
 		Data = JsonUtility.FromJson<Stage>( _json );

@@ -91,7 +91,7 @@ public class PRSelectWindow : MonoBehaviour {
 			if ((int)s.Key == 0) {
 				continue;
 			}
-			GameObject obj = new GameObject(string.Empty + s.Key);
+			GameObject obj = new GameObject(s.Key.ToString());
 			RectTransform rect = obj.AddComponent<RectTransform>();
 			rect.SetParent(this.transform);
 			rect.localPosition = new Vector3(0, 0, 0);
@@ -134,7 +134,7 @@ public class PRSelectWindow : MonoBehaviour {
 				roteter.transform.localPosition = Vector3.zero;
 				roteter.transform.localRotation = Quaternion.Euler(0, 0, 0);
 				GameObject prefab = (GameObject)Resources.Load(b.prefabName);
-				GameObject block = (GameObject)Object.Instantiate(prefab, Vector3.zero, prefab.transform.rotation);
+				GameObject block = Object.Instantiate(prefab, Vector3.zero, prefab.transform.rotation);
 				block.transform.SetParent(roteter.transform);
 				block.transform.localRotation = prefab.transform.rotation * Quaternion.Euler(0, 45, 0);
 				block.transform.localPosition = Vector3.zero;
@@ -176,33 +176,33 @@ public class PRSelectWindow : MonoBehaviour {
 			// A and B/L1 both close the window.
 			if (InputEx.GetButtonDown(InputEx.Button.A)) {
 				Close();
-				SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.OK);
+				SoundManager.Instance.PlaySE(SoundManager.eSE.OK);
 			}
 			else if (InputEx.GetButtonDown(InputEx.Button.B) || InputEx.GetButtonDown(InputEx.Button.L1)) {
 				Close();
-				SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.OK);
+				SoundManager.Instance.PlaySE(SoundManager.eSE.OK);
 			}
 			else if (InputEx.GetButtonDown(InputEx.Button.X)) {
 				// Start, goal and star cannot be placed from here; they get the cancel sound.
 				if (GetBlockID() != PRGameManager.eBlockId.START && GetBlockID() != PRGameManager.eBlockId.GOAL && GetBlockID() != PRGameManager.eBlockId.STAR) {
 					PRGameManager.Instance.AddBlockPlate(GetBlockID(), -1);
 					PRGameManager.Instance.UpdateBlockPlates(0, 0, -1);
-					SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.PUT);
+					SoundManager.Instance.PlaySE(SoundManager.eSE.PUT);
 				}
 				else {
-					SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.CANCEL);
+					SoundManager.Instance.PlaySE(SoundManager.eSE.CANCEL);
 				}
 			}
 			else if (InputEx.GetButtonDown(InputEx.Button.Y)) {
 				PRGameManager.Instance.DeleteBlockPlate(-1);
-				SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.DELETE);
+				SoundManager.Instance.PlaySE(SoundManager.eSE.DELETE);
 			}
 			else if (InputEx.GetButtonDown(InputEx.Button.R1)) {
 				if (TurnBlock()) {
-					SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.OK);
+					SoundManager.Instance.PlaySE(SoundManager.eSE.OK);
 				}
 				else {
-					SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.CANCEL);
+					SoundManager.Instance.PlaySE(SoundManager.eSE.CANCEL);
 				}
 			}
 			else if (InputEx.GetButtonRepeat(InputEx.Button.L) && !InputEx.GetButton(InputEx.Button.R)) {
@@ -293,7 +293,7 @@ public class PRSelectWindow : MonoBehaviour {
 			"ease", GUITween.EaseType.easeInOutSine
 		));
 
-		SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.CURSOR);
+		SoundManager.Instance.PlaySE(SoundManager.eSE.CURSOR);
 	}
 
 	public void Show()
@@ -535,7 +535,7 @@ public class PRSelectWindow : MonoBehaviour {
 		// The entry is rebuilt from the next id's prefab and swapped in at the same index, already
 		// at the selected scale and grid position, without animation.
 		if (nextId != PRGameManager.eBlockId.NONE) {
-			GameObject obj = new GameObject(string.Empty + nextId);
+			GameObject obj = new GameObject(nextId.ToString());
 			RectTransform rect = obj.AddComponent<RectTransform>();
 			rect.SetParent(this.transform);
 			rect.localPosition = new Vector3(0, 0, 0);
@@ -554,7 +554,7 @@ public class PRSelectWindow : MonoBehaviour {
 			roteter.transform.localPosition = Vector3.zero;
 			roteter.transform.localRotation = Quaternion.Euler(0, Direction, 0);
 			GameObject prefab = (GameObject)Resources.Load(BlockSettings[nextId].prefabName);
-			GameObject block = (GameObject)Object.Instantiate(prefab, Vector3.zero, prefab.transform.rotation);
+			GameObject block = Object.Instantiate(prefab, Vector3.zero, prefab.transform.rotation);
 			block.transform.SetParent(roteter.transform);
 			block.transform.localRotation = prefab.transform.rotation * Quaternion.Euler(0, 45, 0);
 			block.transform.localPosition = Vector3.zero;

@@ -55,13 +55,13 @@ public class SearchWindow : MonoBehaviour
 						StageSelectManager.Instance.SetSearchType((WWWManager.eType)SelectedIndex);
 						Close();
 
-						SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.OK);
+						SoundManager.Instance.PlaySE(SoundManager.eSE.OK);
 					}
 					else if(InputEx.GetButtonDown(InputEx.Button.B))
 					{
 						Close();
 
-						SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.CANCEL);
+						SoundManager.Instance.PlaySE(SoundManager.eSE.CANCEL);
 					}
 					else if(InputEx.GetButtonRepeat(InputEx.Button.U) && !InputEx.GetButton(InputEx.Button.D))
 					{
@@ -97,7 +97,7 @@ public class SearchWindow : MonoBehaviour
 
 			GUITween.ValueTo(Cursor, null, GUITween.Hash("duration", 0.1f, "y", Contents[selectedIndex].localPosition.y, "scale", new Vector3(1, 1, 1), "ease", GUITween.EaseType.easeInOutSine));
 
-			SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SoundManager.eSE.CURSOR);
+			SoundManager.Instance.PlaySE(SoundManager.eSE.CURSOR);
 		}
 
 		public void Open()

@@ -435,7 +435,7 @@ public class StageSelectManager : MonoBehaviour
 					// Only a full page suggests that more exists. The raw result count is used
 					// here rather than the parsed rows, so skipped rows still count toward a full
 					// page.
-					IsNextPage = list.Count == STAGE_MAX ? true : false;
+					IsNextPage = list.Count == STAGE_MAX;
 					SelectedIndex = Mathf.Clamp(SelectedIndex, 0, Contents.Count-1);
 
 					PRGameManager.Instance.DeleteStage();
