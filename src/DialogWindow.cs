@@ -183,7 +183,7 @@ public class DialogWindow : MonoBehaviour
         }
 
         State = eState.CLOSE_START;
-        UnityEngine.Events.UnityAction resetFunc = () =>
+        UnityEngine.Events.UnityAction closeFunc = () =>
         {
             State = eState.CLOSE;
             if (PRGameManager.Instance != null)
@@ -195,7 +195,7 @@ public class DialogWindow : MonoBehaviour
             "scale", new Vector3(0.0f, 0.0f, 0.0f),
             "alpha", 0.0f,
             "ease", GUITween.EaseType.easeInOutSine,
-            "callback", resetFunc));
+            "callback", closeFunc));
     }
 
     public bool IsOpen()

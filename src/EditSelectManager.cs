@@ -138,9 +138,9 @@ public class EditSelectManager : MonoBehaviour
     {
         // Destroy takes effect at end of frame, but Contents is emptied now so indexes refer only
         // to the new items.
-        foreach (RectTransform carenda in Contents)
+        foreach (RectTransform content in Contents)
         {
-            Destroy(carenda.gameObject);
+            Destroy(content.gameObject);
         }
         Contents.Clear();
         StageSelectItemList.Clear();

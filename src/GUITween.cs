@@ -307,9 +307,9 @@ public class GUITween : MonoBehaviour {
 
 			// Example: anchors 0 and 1 on x both become 0.5.
 			if (anchorMin.x != anchorMax.x) {
-				float xxx = (anchorMin.x + anchorMax.x) / 2.0f;
-				anchorMin = new Vector2(xxx, anchorMin.y);
-				anchorMax = new Vector2(xxx, anchorMax.y);
+				float centerX = (anchorMin.x + anchorMax.x) / 2.0f;
+				anchorMin = new Vector2(centerX, anchorMin.y);
+				anchorMax = new Vector2(centerX, anchorMax.y);
 			}
 		} else {
 			if (hash.Contains("left")) {
@@ -341,9 +341,9 @@ public class GUITween : MonoBehaviour {
 			}
 
 			if (anchorMin.y != anchorMax.y) {
-				float yyy = (anchorMin.y + anchorMax.y) / 2.0f;
-				anchorMin = new Vector2(anchorMin.x, yyy);
-				anchorMax = new Vector2(anchorMax.x, yyy);
+				float centerY = (anchorMin.y + anchorMax.y) / 2.0f;
+				anchorMin = new Vector2(anchorMin.x, centerY);
+				anchorMax = new Vector2(anchorMax.x, centerY);
 			}
 		} else {
 			if (hash.Contains("top")) {

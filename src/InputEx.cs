@@ -73,14 +73,14 @@ public class InputEx
 	///		버튼
 	////////////////////////////////////////////////////////////////
 	// 조이스틱
-	public static void SetJoy(Button btn, KeyCode name)
+	public static void SetJoy(Button btn, KeyCode key)
 	{
 		// Remove before Add because Dictionary.Add throws on a duplicate key; the same pattern
 		// repeats in SetKey and SetAxis.
 		if (joyList.ContainsKey(btn)) {
 			joyList.Remove(btn);
 		}
-		joyList.Add(btn, name);
+		joyList.Add(btn, key);
 	}
 	public static KeyCode GetJoy(Button btn)
 	{
@@ -91,12 +91,12 @@ public class InputEx
 	}
 
 	// 키보드.
-	public static void SetKey(Button btn, KeyCode name)
+	public static void SetKey(Button btn, KeyCode key)
 	{
 		if (keyList.ContainsKey(btn)) {
 			keyList.Remove(btn);
 		}
-		keyList.Add(btn, name);
+		keyList.Add(btn, key);
 	}
 	public static KeyCode GetKey(Button btn)
 	{

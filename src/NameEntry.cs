@@ -338,12 +338,12 @@ public class NameEntry : MonoBehaviour
     #region 文字部
     void UpdateChar()
     {
-        int list = 0;
+        int grid = 0;
         for (int i = 0; i < CharTextLst.Count; ++i)
         {
             // Only the first grid (index 0) of each page is shown. Each page's first grid must
             // hold at least 50 entries, one per generated cell.
-            CharTextLst[i].text = CharList[SelectedType][list][i];
+            CharTextLst[i].text = CharList[SelectedType][grid][i];
         }
         for (int i = 0; i < TypeList.Count; ++i )
         {
@@ -509,14 +509,14 @@ public class NameEntry : MonoBehaviour
     #region 入出力
     public string GetName()
     {
-        string path = string.Empty;
+        string result = string.Empty;
         for (int i = 0; i < MaxNum; ++i)
         {
             // Empty slots add nothing, so gaps between filled slots collapse in the returned
             // string.
-            path += NameTextLst[i].text;
+            result += NameTextLst[i].text;
         }
-        return path;
+        return result;
     }
 
     public void SetName(string name)
@@ -592,10 +592,10 @@ public class NameEntry : MonoBehaviour
             {
                 State = eState.CLOSE;
                 PRGameManager.Instance.UpdateKeyHelp();
-                string path = GetName();
-                if(path.Length > 0)
+                string enteredName = GetName();
+                if(enteredName.Length > 0)
                 {
-                    PRGameManager.Instance.SetStageTitle(path);
+                    PRGameManager.Instance.SetStageTitle(enteredName);
                 }
             };
         }

@@ -97,21 +97,21 @@ public class PREditorMenu : MonoBehaviour
 					else {
 						// Adds one tag for each missing element, so several problems can show at
 						// once.
-						string playable = "ステージに必要な要素が足りません\n";
+						string message = "ステージに必要な要素が足りません\n";
 						if (PRGameManager.Instance.IsPlayableStart() == false) {
-							playable += "[1]";
+							message += "[1]";
 						}
 						if (PRGameManager.Instance.IsPlayableGoal() == false) {
-							playable += "[2]";
+							message += "[2]";
 						}
 						if (PRGameManager.Instance.IsPlayableStar() == false) {
-							playable += "[3]";
+							message += "[3]";
 						}
 						if (PRGameManager.Instance.IsPlayableBlockPlate() == false) {
-							playable += "　[0]";
+							message += "　[0]";
 						}
 						
-						DialogWindow.Open(playable, () =>
+						DialogWindow.Open(message, () =>
 						{
 						}, null, false);
 						SoundManager.Instance.PlaySE(SoundManager.eSE.CANCEL);

@@ -282,7 +282,7 @@ public class PRGameManager : MonoBehaviour
 	Coroutine	ZoomCoroutine;
 
 	bool		IsMovedToPut;
-	bool		IsMovedToFill;
+	bool		IsFillArmed;
 
 	bool		IsEditor;
 
@@ -363,17 +363,17 @@ public class PRGameManager : MonoBehaviour
 		// handle.
 		for( int i=0; i<15; i++ )
 		{
-			List<List<eBlockId>> _buffer = new List<List<eBlockId>>();
+			List<List<eBlockId>> _columns = new List<List<eBlockId>>();
 			for( int j=0; j<15; j++ )
 			{
-				List<eBlockId> _buffer2 = new List<eBlockId>();
+				List<eBlockId> _column = new List<eBlockId>();
 				for( int k=0; k<9; k++ )
 				{
-					_buffer2.Add( eBlockId.NONE );
+					_column.Add( eBlockId.NONE );
 				}
-				_buffer.Add( _buffer2 );
+				_columns.Add( _column );
 			}
-			TmpBlockIdList.Add( _buffer );
+			TmpBlockIdList.Add( _columns );
 		}
 
 		UpdateStar();
@@ -428,7 +428,7 @@ public class PRGameManager : MonoBehaviour
 
 				// A fresh press arms the long-press fill. A stroke that came from moving the
 				// cursor does not.
-				IsMovedToFill = InputEx.GetButtonDown( InputEx.Button.A );
+				IsFillArmed = InputEx.GetButtonDown( InputEx.Button.A );
 
 				eBlockId _setId;
 				if( State == eState.PUT )
@@ -481,7 +481,7 @@ public class PRGameManager : MonoBehaviour
 			}
 			else
 			{
-				if( ( InputEx.GetButtonLongProgress( InputEx.Button.A ) > 0.1f || InputEx.GetButtonLongProgress( InputEx.Button.B ) > 0.1f ) && IsMovedToFill )
+				if( ( InputEx.GetButtonLongProgress( InputEx.Button.A ) > 0.1f || InputEx.GetButtonLongProgress( InputEx.Button.B ) > 0.1f ) && IsFillArmed )
 				{
 					if( CursorSliderCanvasGroup.alpha == 0 )
 					{
@@ -500,15 +500,15 @@ public class PRGameManager : MonoBehaviour
 
 				if( State == eState.EDIT )
 				{
-					if( InputEx.GetButtonLong( InputEx.Button.A ) && IsMovedToFill )
+					if( InputEx.GetButtonLong( InputEx.Button.A ) && IsFillArmed )
 					{
 						var _rootX = Mathf.RoundToInt( CursorPos.x );
 						var _rootY = Mathf.RoundToInt( CursorPos.y );
 						var _z = GetHeight( _rootX, _rootY, true );
 
-						var _removeId = BlockSettings[SelectWindow.GetBlockID()].id;
+						var _fillId = BlockSettings[SelectWindow.GetBlockID()].id;
 
-						if( _removeId == eBlockId.START || _removeId == eBlockId.GOAL || _removeId == eBlockId.STAR )
+						if( _fillId == eBlockId.START || _fillId == eBlockId.GOAL || _fillId == eBlockId.STAR )
 						{
 							SoundManager.Instance.PlaySE( SoundManager.eSE.CANCEL );
 							return;
@@ -529,7 +529,7 @@ public class PRGameManager : MonoBehaviour
 							if( !force )
 							{
 								var _delay = (Mathf.Abs(_rootX-x)+Mathf.Abs(_rootY-y))*0.05f;
-								AddStageBlock( x, y, z, _removeId, _delay );
+								AddStageBlock( x, y, z, _fillId, _delay );
 								SoundManager.Instance.PlaySE( SoundManager.eSE.PUT, _delay );
 							}
 
@@ -586,7 +586,7 @@ public class PRGameManager : MonoBehaviour
 						}
 					}
 
-					IsMovedToFill = InputEx.GetButtonDown( InputEx.Button.B );
+					IsFillArmed = InputEx.GetButtonDown( InputEx.Button.B );
 
 					int _x = Mathf.RoundToInt( _pos.x );
 					int _y = Mathf.RoundToInt( _pos.y );
@@ -631,7 +631,7 @@ public class PRGameManager : MonoBehaviour
 
 				if( State == eState.EDIT )
 				{
-					if( InputEx.GetButtonLong( InputEx.Button.B ) && IsMovedToFill )
+					if( InputEx.GetButtonLong( InputEx.Button.B ) && IsFillArmed )
 					{
 						var _rootX = Mathf.RoundToInt( CursorPos.x );
 						var _rootY = Mathf.RoundToInt( CursorPos.y );
@@ -844,7 +844,7 @@ public class PRGameManager : MonoBehaviour
 					if( UpdateCursor( _posX, _posY, _posZ ) )
 					{
 						IsMovedToPut = true;
-						IsMovedToFill = false;
+						IsFillArmed = false;
 					}
 					return;
 				}
@@ -962,22 +962,22 @@ public class PRGameManager : MonoBehaviour
 
 		for( int i=0; i<data.blocks.Count; ++i )
 		{
-			List<List<eBlockId>>		_buffer2x = new List<List<eBlockId>>();
-			List<List<GameObject>>		_buffer3x = new List<List<GameObject>>();
+			List<List<eBlockId>>		_idColumns = new List<List<eBlockId>>();
+			List<List<GameObject>>		_blockColumns = new List<List<GameObject>>();
 			for( int j=0; j<data.blocks[i].y.Count; ++j )
 			{
-				List<eBlockId>			_buffer2y = new List<eBlockId>();
-				List<GameObject>		_buffer3y = new List<GameObject>();
+				List<eBlockId>			_idColumn = new List<eBlockId>();
+				List<GameObject>		_blockColumn = new List<GameObject>();
 				for( int k=0; k<data.blocks[i].y[j].z.Count; ++k )
 				{
 					var _setBlockId = (eBlockId)data.blocks[i].y[j].z[k];
-					_buffer2y.Add( _setBlockId );
+					_idColumn.Add( _setBlockId );
 
 					// An id with no entry in BlockSettings is still kept in BlockIdList, but no
 					// object is made for it and its BlockList cell stays null.
 					if( _setBlockId == eBlockId.NONE || !BlockSettings.ContainsKey(_setBlockId) )
 					{
-						_buffer3y.Add( null );
+						_blockColumn.Add( null );
 						continue;
 					}
 
@@ -988,7 +988,7 @@ public class PRGameManager : MonoBehaviour
 					_block.transform.localScale		 = new Vector3( 1.0f, 1.0f, 1.0f );
 					_block.transform.localRotation   = _prefab.transform.rotation;
 
-					_buffer3y.Add( _block );
+					_blockColumn.Add( _block );
 
 					if( _setBlockId == eBlockId.START )
 					{
@@ -1007,11 +1007,11 @@ public class PRGameManager : MonoBehaviour
 						_ps.PositionInStage = new Vector3( i, j, k );
 					}
 				}
-				_buffer2x.Add( _buffer2y );
-				_buffer3x.Add( _buffer3y );
+				_idColumns.Add( _idColumn );
+				_blockColumns.Add( _blockColumn );
 			}
-			BlockIdList.Add( _buffer2x );
-			BlockList.Add( _buffer3x );
+			BlockIdList.Add( _idColumns );
+			BlockList.Add( _blockColumns );
 		}
 
 		StageRoot.transform.rotation = Quaternion.Euler( 0, 45, 0 );
@@ -1189,13 +1189,13 @@ public class PRGameManager : MonoBehaviour
 
 	public void DeleteStage()
 	{
-		foreach( var x in BlockList )
+		foreach( var plane in BlockList )
 		{
-			foreach( var y in x )
+			foreach( var column in plane )
 			{
-				foreach( var z in y )
+				foreach( var block in column )
 				{
-					Destroy( z );
+					Destroy( block );
 				}
 			}
 		}
@@ -1227,15 +1227,15 @@ public class PRGameManager : MonoBehaviour
 	/// The position is rounded to the nearest cell, so a float position from the player or the
 	/// cursor selects one whole cell.
 	/// </summary>
-	GameObject AddStageBlock( Vector3 pos, eBlockId index, float delay = 0 )
+	GameObject AddStageBlock( Vector3 pos, eBlockId id, float delay = 0 )
 	{
 		int x = Mathf.RoundToInt( pos.x );
 		int y = Mathf.RoundToInt( pos.y );
 		int z = Mathf.RoundToInt( pos.z );
-		return AddStageBlock( x, y, z, index, delay );
+		return AddStageBlock( x, y, z, id, delay );
 	}
 
-	GameObject AddStageBlock( int x, int y, int z, eBlockId index, float delay = 0 )
+	GameObject AddStageBlock( int x, int y, int z, eBlockId id, float delay = 0 )
 	{
 		// Layer 0 is the floor and cannot be written here. A cell that is already filled is left
 		// as it is, and the caller then gets null.
@@ -1244,14 +1244,14 @@ public class PRGameManager : MonoBehaviour
 			return null;
 		}
 
-		var _prefab = (GameObject)Resources.Load( BlockSettings[index].prefabName );
+		var _prefab = (GameObject)Resources.Load( BlockSettings[id].prefabName );
 		var _block	= GameObject.Instantiate( _prefab );
 		_block.transform.parent			 = StageRoot.transform;
 		_block.transform.localPosition	 = GetPosition( x, y, z );
 		_block.transform.localRotation	 = _prefab.transform.rotation;
 
 		BlockList[x][y][z]	 = _block;
-		BlockIdList[x][y][z] = index;
+		BlockIdList[x][y][z] = id;
 
 		// The block starts at zero scale and grows to full size. The delay lets flood fills ripple
 		// outward from where they started.
@@ -1259,7 +1259,7 @@ public class PRGameManager : MonoBehaviour
 		iTween.ScaleTo( _block, iTween.Hash( "delay", delay, "time", 0.2f, "scale", new Vector3(1.0f, 1.0f, 1.0f), "islocal", true ) );
 		
 		// エレベーター（上）
-		if( index == eBlockId.RED_ELEVATOR_UP || index == eBlockId.YELLOW_ELEVATOR_UP )
+		if( id == eBlockId.RED_ELEVATOR_UP || id == eBlockId.YELLOW_ELEVATOR_UP )
 		{
 			AddStageBlock( x, y, z + 1, eBlockId.ELEVATOR_DUMMY );
 		}
@@ -1267,7 +1267,7 @@ public class PRGameManager : MonoBehaviour
 		return _block;
 	}
 
-	void DeleteStageBlock( eBlockId index )
+	void DeleteStageBlock( eBlockId id )
 	{
 		for( int x=0; x<Xnum; x++ )
 		{
@@ -1275,7 +1275,7 @@ public class PRGameManager : MonoBehaviour
 			{
 				for( int z=0; z<Znum; z++ )
 				{
-					if( BlockIdList[x][y][z] == index )
+					if( BlockIdList[x][y][z] == id )
 					{
 						// The shrink runs for 0.5 s and the object is destroyed after 1 s, so the
 						// animation finishes first. The grid cell is cleared at once.
@@ -1341,16 +1341,16 @@ public class PRGameManager : MonoBehaviour
 		BlockIdList[x][y][z] = eBlockId.NONE;
 	}
 
-	void ChangeStageBlock( Vector3 pos, eBlockId index )
+	void ChangeStageBlock( Vector3 pos, eBlockId id )
 	{
 		int x = Mathf.RoundToInt( pos.x );
 		int y = Mathf.RoundToInt( pos.y );
 		int z = Mathf.RoundToInt( pos.z );
 
-		ChangeStageBlock( x, y, z, index );
+		ChangeStageBlock( x, y, z, id );
 	}
 
-	void ChangeStageBlock( int x, int y, int z, eBlockId index )
+	void ChangeStageBlock( int x, int y, int z, eBlockId id )
 	{
 		// Only an occupied cell can change type. An empty cell stays empty.
 		if( BlockIdList[x][y][z] == eBlockId.NONE )
@@ -1360,7 +1360,7 @@ public class PRGameManager : MonoBehaviour
 
 		Destroy( BlockList[x][y][z] );
 	
-		var _prefab = (GameObject)Resources.Load( BlockSettings[index].prefabName );
+		var _prefab = (GameObject)Resources.Load( BlockSettings[id].prefabName );
 		var _block	= GameObject.Instantiate( _prefab );
 		_block.transform.parent			 = StageRoot.transform;
 		_block.transform.localPosition	 = GetPosition( x, y, z );
@@ -1368,10 +1368,10 @@ public class PRGameManager : MonoBehaviour
 		_block.transform.localScale		 = new Vector3( 1,1,1 );
 
 		BlockList[x][y][z]	 = _block;
-		BlockIdList[x][y][z] = index;
+		BlockIdList[x][y][z] = id;
 
 		// エレベーター（下）
-		if( index == eBlockId.RED_ELEVATOR_DOWN || index == eBlockId.YELLOW_ELEVATOR_DOWN )
+		if( id == eBlockId.RED_ELEVATOR_DOWN || id == eBlockId.YELLOW_ELEVATOR_DOWN )
 		{
 			// 上に誰かがいたら消す
 			DeleteStageBlock( x, y, z+1 );
@@ -1383,7 +1383,7 @@ public class PRGameManager : MonoBehaviour
 		}
 
 		// エレベーター（上）
-		if( index == eBlockId.RED_ELEVATOR_UP || index == eBlockId.YELLOW_ELEVATOR_UP )
+		if( id == eBlockId.RED_ELEVATOR_UP || id == eBlockId.YELLOW_ELEVATOR_UP )
 		{
 			AddStageBlock( x, y, z + 1, eBlockId.ELEVATOR_DUMMY );
 			BlockList[x][y][z].transform.localScale = new Vector3( 1,0.5f,1 );
@@ -1709,7 +1709,7 @@ public class PRGameManager : MonoBehaviour
 			return false;
 		}
 
-		var _active = Mathf.RoundToInt(x - CursorPos.x) != 0 || Mathf.RoundToInt(y - CursorPos.y) != 0 || Mathf.RoundToInt(z - CursorPos.z) != 0;
+		var _isMoved = Mathf.RoundToInt(x - CursorPos.x) != 0 || Mathf.RoundToInt(y - CursorPos.y) != 0 || Mathf.RoundToInt(z - CursorPos.z) != 0;
 
 		// A cell above the top layer is read as NONE, which keeps the index inside the grid.
 		var _nextId = z+1 >= Znum ? eBlockId.NONE : BlockIdList[Mathf.RoundToInt(x)][Mathf.RoundToInt(y)][Mathf.RoundToInt(z+1)];
@@ -1728,7 +1728,7 @@ public class PRGameManager : MonoBehaviour
 			{
 				WorningWindow.Open( PRWorningWindow.eType.NOT_PUT_HEIGHT );
 			}
-			return _active;
+			return _isMoved;
 		}
 		else if( _nextId != eBlockId.NONE || !BlockSettings[BlockIdList[Mathf.RoundToInt(x)][Mathf.RoundToInt(y)][Mathf.RoundToInt(z)]].isPut || WaterType == eWaterType.MAGMA && z+1 < WaterHeight )
 		{
@@ -1747,7 +1747,7 @@ public class PRGameManager : MonoBehaviour
 			}
 		}
 
-		return _active;
+		return _isMoved;
 	}
 
 	public void UpdateZoom( float duration = 0.5f )
@@ -2197,22 +2197,22 @@ public class PRGameManager : MonoBehaviour
 
 	public void NewFile()
 	{
-		var _path = string.Empty;
+		var _fileName = string.Empty;
 
 		int _no = 0;
 		// This picks the first unused file name: stage0000.dat, then stage0001.dat and so on.
-		while( _path.Length == 0 )
+		while( _fileName.Length == 0 )
 		{
-			var _buf = Application.persistentDataPath + "/" + string.Format( "stage{0:0000}.dat", _no );
+			var _path = Application.persistentDataPath + "/" + string.Format( "stage{0:0000}.dat", _no );
 
-			if( !System.IO.File.Exists( _buf ) )
+			if( !System.IO.File.Exists( _path ) )
 			{
-				_path = string.Format( "stage{0:0000}.dat", _no );
+				_fileName = string.Format( "stage{0:0000}.dat", _no );
 			}
 			++_no;
 		}
 
-		FileName = _path;
+		FileName = _fileName;
 
 		Data = GetEmptyStage();
 		Save();

@@ -244,33 +244,33 @@ public class PRSelectWindow : MonoBehaviour {
 
 		int x = SelectedIndex % H_NUM + moveX;
 		int y = SelectedIndex / H_NUM + moveY;
-		// xNum is the last column of the target row and yNum the last row of the target column, so
+		// lastX is the last column of the target row and lastY the last row of the target column, so
 		// wrapping never lands past the final entry.
-		int xNum = H_NUM - 1;
-		int yNum = (Blocks.Count - 1) / H_NUM;
+		int lastX = H_NUM - 1;
+		int lastY = (Blocks.Count - 1) / H_NUM;
 		// On the last, partly filled row the last column is the index of the final entry within
 		// it, e.g. 23 entries give column 2.
 		if (y >= (Blocks.Count - 1) / H_NUM) {
-			xNum = (Blocks.Count - 1) % H_NUM;
+			lastX = (Blocks.Count - 1) % H_NUM;
 		}
 		// A column beyond the last row's final entry has one row fewer, so vertical wrap stops a
 		// row earlier.
 		if (x > (Blocks.Count - 1) % H_NUM) {
-			yNum -= 1;
+			lastY -= 1;
 		}
 
 		// 行の移動時
 		if (moveX != 0) {
 			// Horizontal movement wraps from one end of the row to the other.
-			if (x < 0) x = xNum;
-			if (x > xNum) x = 0;
+			if (x < 0) x = lastX;
+			if (x > lastX) x = 0;
 		}
 
 		// 列の移動時
 		if (moveY != 0) {
 			// Vertical movement wraps from top to bottom within the column.
-			if (y < 0) y = yNum;
-			if (y > yNum) y = 0;
+			if (y < 0) y = lastY;
+			if (y > lastY) y = 0;
 		}
 
 		// MoveCursor(0, 0) also passes through here to re-tween the cursor and re-enlarge the

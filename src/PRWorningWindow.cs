@@ -6,7 +6,7 @@ public class PRWorningWindow : MonoBehaviour {
 	Text text;
 
 	//表示する文章
-	string[] str = {
+	string[] messages = {
 		"",//NONE
 		"ここには設置出来ません",//NOT_PUT
 		"これ以上高くには設置出来ません",
@@ -48,8 +48,8 @@ public class PRWorningWindow : MonoBehaviour {
 
 		this.type = type;
 		gameObject.SetActive(true);
-		// str is indexed by enum value, so its order must match eType.
-		text.text = str[(int)type];
+		// messages is indexed by enum value, so its order must match eType.
+		text.text = messages[(int)type];
 
 		//開くアニメーション
 		GUITween.OpenDialog(gameObject);

@@ -131,13 +131,13 @@ public class PictoText : MonoBehaviour
 	private void AddImage(int index, int line){
 		GameObject gameobject = new GameObject(string.Format("image[{0}]", index));
 		gameobject.transform.SetParent(lines[line].transform);
-		UnityEngine.UI.Image text = gameobject.AddComponent<UnityEngine.UI.Image>();
+		UnityEngine.UI.Image image = gameobject.AddComponent<UnityEngine.UI.Image>();
 		// Cells are numbered left to right from the top row, but texture Y rises upwards, so the
 		// row is flipped; e.g. 4 columns, 3 rows, index 5 gives x 1, row 3 - 1 - 1 = 1.
-		text.sprite = Sprite.Create(pictographTexture, new Rect(index % pictographXnum * pictographWidth, (pictographYnum - index / pictographXnum - 1) * pictographHeight, pictographWidth, pictographHeight), new Vector2(0.5f, 0.5f), pixelsPerUnit);
-		text.rectTransform.localPosition = Vector3.zero;
-		text.rectTransform.localScale = Vector3.one;
-		text.rectTransform.localRotation = Quaternion.Euler(0.0f, 0.0f, 0.0f);
-		text.raycastTarget = false;
+		image.sprite = Sprite.Create(pictographTexture, new Rect(index % pictographXnum * pictographWidth, (pictographYnum - index / pictographXnum - 1) * pictographHeight, pictographWidth, pictographHeight), new Vector2(0.5f, 0.5f), pixelsPerUnit);
+		image.rectTransform.localPosition = Vector3.zero;
+		image.rectTransform.localScale = Vector3.one;
+		image.rectTransform.localRotation = Quaternion.Euler(0.0f, 0.0f, 0.0f);
+		image.raycastTarget = false;
 	}
 }
