@@ -198,10 +198,10 @@ public class NameEntry : MonoBehaviour
     {
         CharTextLst.Clear();
         NameTextLst.Clear();
-        for (int y = 0; y < 5; ++y)
+        for (int y = 0; y < V_NUM; ++y)
         {
             // 1列
-            for (int x = 0; x < 10; ++x)
+            for (int x = 0; x < H_NUM; ++x)
             {
                 GameObject root = new GameObject("Char");
                 RectTransform rootTrans = root.AddComponent<RectTransform>();
@@ -211,7 +211,7 @@ public class NameEntry : MonoBehaviour
                 // Cell position from grid coordinates: column 0 sits at x = -450 and column 9 at x
                 // = 450; row 0 sits at y = 150 and row 4 at y = -250. MoveCursor tweens the cursor
                 // with the same formula, so the two must be changed together.
-                rootTrans.anchoredPosition = new Vector2((x - 4.5f) * 100, (y - 1.5f) * -100);
+                rootTrans.anchoredPosition = new Vector2((x - 4.5f) * MARGIN_X, (y - 1.5f) * -MARGIN_Y);
                 rootTrans.sizeDelta = new Vector2(90f, 90f);
                 rootTrans.localRotation = Quaternion.Euler(0f, 0f, 0f);
                 rootTrans.localScale = Vector3.one;
@@ -414,8 +414,8 @@ public class NameEntry : MonoBehaviour
         GUITween.ValueTo(Cursor, null,
             GUITween.Hash(
             "duration", 0.1f,
-            "x", (x - 4.5f) * 100,
-            "y", (y - 1.5f) * -100,
+            "x", (x - 4.5f) * MARGIN_X,
+            "y", (y - 1.5f) * -MARGIN_Y,
             "ease", GUITween.EaseType.easeInOutSine
             ));
 

@@ -344,10 +344,10 @@ public class OptionMenu : MonoBehaviour
 		direction = Mathf.Clamp(direction, 0, 1);
 		
 		// 表示
-		UpDirection[0].SetActive(direction==0);
-		UpDirection[1].SetActive(direction!=0);
-		UpDirection[2].SetActive(direction==1);
-		UpDirection[3].SetActive(direction!=1);
+		UpDirection[(int)eUpDirection.LEFT_OFF].SetActive(direction==0);
+		UpDirection[(int)eUpDirection.LEFT_ON].SetActive(direction!=0);
+		UpDirection[(int)eUpDirection.RIGHT_OFF].SetActive(direction==1);
+		UpDirection[(int)eUpDirection.RIGHT_ON].SetActive(direction!=1);
 		
 		// SaveData
 		if (SaveData.GetContent().direction != direction) {

@@ -2247,7 +2247,7 @@ public class PRGameManager : MonoBehaviour
 		}
 
 		_data.waterHeight = 0;
-		_data.waterType = 0;
+		_data.waterType = (int)eWaterType.WATER;
 
 		return _data;
 	}
@@ -2780,7 +2780,7 @@ public class PRGameManager : MonoBehaviour
 
 	void UnlockBlock()
 	{
-		if( !SaveData.GetContent().unlockBlock.Contains((int)MainManager.Instance.UnlockID) && MainManager.Instance.UnlockID != 0 )
+		if( !SaveData.GetContent().unlockBlock.Contains((int)MainManager.Instance.UnlockID) && MainManager.Instance.UnlockID != eBlockId.NONE )
 		{
 			var _str = "ステージエディットで\n新しいブロックが使えるようになりました！\n[" + (int)MainManager.Instance.UnlockID + "]";
 			SaveData.GetContent().unlockBlock.Add( (int)MainManager.Instance.UnlockID );

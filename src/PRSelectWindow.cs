@@ -87,8 +87,8 @@ public class PRSelectWindow : MonoBehaviour {
 		foreach (KeyValuePair<PRGameManager.eBlockId, PRGameManager.BlockSetting> s in blocks) {
 			PRGameManager.BlockSetting b = s.Value;
 
-			// Id 0 is never given a palette entry.
-			if ((int)s.Key == 0) {
+			// NONE is never given a palette entry.
+			if (s.Key == PRGameManager.eBlockId.NONE) {
 				continue;
 			}
 			GameObject obj = new GameObject(s.Key.ToString());
